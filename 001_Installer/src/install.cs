@@ -312,7 +312,7 @@ private static void setServerConfig(string[] args)
             }
 
             // Path to your JSON config file (adjust as needed)
-            string configFile = "kmpData.json";
+            string configFile = "KMPData.json";
             if (!File.Exists(configFile))
             {
                 Log.InfoLogMessage("Error: kmpdata.json file not found.");
