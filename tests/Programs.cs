@@ -26,6 +26,8 @@ namespace Agent.Tests
             Environment["ADVAPI32_STATE_DIR"] = File("scm");
             Environment["MEHOSTINTERFACE_FILE"] = File("mehostinterface.txt");
             Environment["MONO_REGISTRY_PATH"] = File("registry");
+            Environment["IIS_SITES_FILE"] = File("sites.xml");
+            Environment["NETAPI32_CONNECTIONS_FILE"] = File("connections");
         }
 
         public string File(string name) => System.IO.Path.Combine(Path, name);
