@@ -10,18 +10,19 @@ namespace Agent.Tests
 {
     /// <summary>
     /// AgentLibrary keeps its state in static classes, so the tests that call it in this process
-    /// share one collection and never run at once. Their registry is a folder of their own.
+    /// share the server's collection and never run at once. Their registry is a folder of their
+    /// own, and so are the stand-ins' files.
     /// </summary>
-    [CollectionDefinition("agent library", DisableParallelization = true)]
-    public class AgentLibraryCollection { }
-
     public abstract class AgentLibraryTest : IDisposable
     {
         protected readonly string Root = Path.Combine(Path.GetTempPath(), "agent-lib-" + Guid.NewGuid().ToString("N"));
 
         static AgentLibraryTest()
         {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "agent-lib-registry-" + Guid.NewGuid().ToString("N")));
+            string state = Path.Combine(Path.GetTempPath(), "agent-lib-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(state, "registry"));
+            Environment.SetEnvironmentVariable("NETAPI32_USERS_FILE", Path.Combine(state, "users"));
+            Environment.SetEnvironmentVariable("ADVAPI32_STATE_DIR", Path.Combine(state, "scm"));
         }
 
         protected AgentLibraryTest()
@@ -38,7 +39,7 @@ namespace Agent.Tests
         }
     }
 
-    [Collection("agent library")]
+    [Collection("agent server")]
     public class AgentLibraryTests : AgentLibraryTest
     {
         [Fact]

@@ -94,14 +94,22 @@ namespace Agent.Tests
                 string first = StoredToken(folder);
                 Assert.Matches("^[0-9a-f]{32}$", first);
                 Assert.Equal("SUCCESS", folder.RegistryValue(@"SOFTWARE\KMPAGENT", "INSTALLSTATUS"));
-                Assert.Contains("ONPREMKMPAGENT.exe not found in Installation Directory", folder.Read("install.log"));
+                Assert.Contains("Service started successfully", folder.Read("install.log"));
+                string service = folder.Read("scm/KEYMANAGERPLUSAGENT");
+                Assert.Contains("display=KeyManagerPlus Agent\npath=" + folder.File("ONPREMKMPAGENT.exe") + "\n", service);
+                Assert.Contains("state=4", service);
                 string header = folder.Read("mehostinterface.txt");
                 Assert.Contains("container=CTR-02-KMPOP1 server=SVR-02-KMPOP1", header);
                 Assert.Matches("\\{\"MEAgent_Authtoken\":\"[0-9a-f]{32}\",\"agentName\":\"" + System.Net.Dns.GetHostName() + "\"\\} query=-1", header);
 
-                // The host is registered now: a second install takes the ALREADY_AVAILABLE path.
+                // The host is registered now: ALREADY_AVAILABLE ends the run while the service
+                // exists, and reinstalls once it is gone.
+                Assert.DoesNotContain("Installed Successfully", folder.Run("install.exe", "install", AgentServer.Key));
+                Assert.Contains("Service Already Available and Agetn Already availalble in DB", folder.Read("install.log"));
+                Assert.Equal(first, StoredToken(folder));
+                File.Delete(folder.File("scm/KEYMANAGERPLUSAGENT"));
                 Assert.Contains("Installed Successfully", folder.Run("install.exe", "install", AgentServer.Key));
-                Assert.Contains("Already Available", folder.Read("install.log"));
+                Assert.Contains("KEYMANAGERPLUSAGENT service not yet installed in this machine", folder.Read("install.log"));
                 string second = StoredToken(folder);
                 Assert.NotEqual(first, second);
 

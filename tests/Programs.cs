@@ -90,12 +90,14 @@ namespace Agent.Tests
     public class AgentServer : IDisposable
     {
         public const string Key = "TESTKEY-1";
+        public const string OtherKey = "TESTKEY-2";
+        public const string OrgKey = "ORG-1";
         public readonly int Port;
         private readonly Process process;
 
         public AgentServer()
         {
-            var info = new ProcessStartInfo("python3", "\"" + System.IO.Path.Combine(ProgramFolder.Root, "stubs", "agentserver", "server.py") + "\" --keys " + Key)
+            var info = new ProcessStartInfo("python3", "\"" + System.IO.Path.Combine(ProgramFolder.Root, "stubs", "agentserver", "server.py") + "\" --keys " + Key + "," + OtherKey + " --org-key " + OrgKey)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

@@ -1,4 +1,5 @@
 using System.ServiceProcess;
+using Service = PMPAgentServiceProject.AgentService;
 
 namespace ONPREMKMPAGENT
 {

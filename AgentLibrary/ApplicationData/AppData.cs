@@ -1,13 +1,22 @@
+using System;
 using System.IO;
 
 namespace AgentLibrary.ApplicationData
 {
     public static class AppData
     {
-        /// <summary>agent.conf in the conf folder beside the installation folder.</summary>
+        /// <summary>
+        /// agent.conf in the conf folder beside the installation folder (the program's folder
+        /// before that is known).
+        /// </summary>
         public static string AgentConfFilePath
         {
-            get { return Path.Combine(InstallationData.InstallationPath, "..", "conf", "agent.conf"); }
+            get { return Path.Combine(InstallationFolder, "..", "conf", "agent.conf"); }
+        }
+
+        internal static string InstallationFolder
+        {
+            get { return InstallationData.InstallationPath ?? AppDomain.CurrentDomain.BaseDirectory; }
         }
 
         /// <summary>The agent's key under HKEY_LOCAL_MACHINE, named as RegistryPermission takes it.</summary>

@@ -13,7 +13,7 @@ namespace AgentLibrary.utils
         /// <summary>logs/agent.log in the installation folder, or in the program's folder before that is known.</summary>
         public static string LogFilePath
         {
-            get { return Path.Combine(InstallationData.InstallationPath ?? AppDomain.CurrentDomain.BaseDirectory, "logs", "agent.log"); }
+            get { return Path.Combine(AppData.InstallationFolder, "logs", "agent.log"); }
         }
 
         /// <summary>Writes the message when its level is within AgentDetails.AgentLogLevel.</summary>

@@ -15,7 +15,7 @@ namespace AgentLibrary.utils
             foreach (string file in AgentFiles)
             {
                 string subject;
-                if (!VerifyFileSignature(Path.Combine(InstallationData.InstallationPath ?? "", file), out subject, out errorMessage))
+                if (!VerifyFileSignature(Path.Combine(AppData.InstallationFolder, file), out subject, out errorMessage))
                 {
                     return false;
                 }
@@ -27,7 +27,7 @@ namespace AgentLibrary.utils
         public static bool VerifyServiceAgentFileSignature(out string signsubject)
         {
             string errorMessage;
-            return VerifyFileSignature(Path.Combine(InstallationData.InstallationPath ?? "", ServiceData.ExeName), out signsubject, out errorMessage);
+            return VerifyFileSignature(Path.Combine(AppData.InstallationFolder, ServiceData.ExeName), out signsubject, out errorMessage);
         }
 
         /// <summary>

@@ -1,10 +1,15 @@
 #!/usr/bin/env python3
 """Stand-in for the agent server: one small HTTPS server on 127.0.0.1.
 
-State is kept in memory. The install keys are given at start (--keys); a self-signed certificate
+State is kept in memory. The install keys are given at start (--keys), and optionally the
+organization key that registrations must carry when they carry one (--org-key); a self-signed certificate
 for localhost and 127.0.0.1 is made at start and added to the system trust (as root), so that
 Mono's HTTPS client accepts it. Tokens are made at registration and checked afterwards.
 Prints "LISTENING 127.0.0.1:<port>" once it serves.
+
+Requests go to /servlet/AgentServlet (GET or POST), named by RequestType. For tries and tests,
+QueueJob (agentname, job) queues a job line for an agent and AgentStatus (agentname) shows in JSON
+what the agent has sent: accounts, add time and job results.
 """
 import argparse
 import json
@@ -16,6 +21,7 @@ import subprocess
 import sys
 import tempfile
 import threading
+import time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
@@ -23,20 +29,71 @@ TRUST_FOLDER = "/usr/local/share/ca-certificates"
 
 
 class Agents:
-    def __init__(self, keys):
+    def __init__(self, keys, org_key):
         self.keys = set(keys)
-        self.agents = {}  # agent name -> {"key", "token", "meauthtoken"}
+        self.org_key = org_key
+        self.agents = {}  # agent name -> its key, tokens, accounts, add time, jobs and results
         self.lock = threading.Lock()
 
-    def register(self, name, key, reinstall):
+    def register(self, name, key, org_key, reinstall):
         with self.lock:
             if key not in self.keys:
                 return "invalid user or installkey"
-            if name in self.agents and not reinstall:
+            if org_key and self.org_key is not None and org_key != self.org_key:
+                return "Invalid_Org_AgentKey"
+            known = self.agents.get(name)
+            if known and not reinstall:
                 return "ALREADY_AVAILABLE"
-            agent = {"key": key, "token": secrets.token_hex(16), "meauthtoken": secrets.token_hex(16)}
+            if known and known["key"] != key:
+                return "AUTHENTICATION_FAILED"
+            agent = known or {"key": key, "accounts": [], "userAddTime": None, "jobs": [], "results": []}
+            agent.update(token=secrets.token_hex(16), meauthtoken=secrets.token_hex(16))
             self.agents[name] = agent
             return json.dumps({"authToken": agent["token"], "meauthtoken": agent["meauthtoken"]})
+
+    def by_token(self, token):
+        return next((a for a in self.agents.values() if token and a["token"] == token), None)
+
+    def with_token(self, params):
+        """Requests that carry the agent's token: a token it did not give is refused."""
+        kind = params.get("RequestType")
+        with self.lock:
+            agent = self.by_token(params.get("authtoken"))
+            if agent is None:
+                return "" if kind == "FetchJob" else "AUTHENTICATION_FAILED"
+            if kind == "AuthenticateAgent":
+                return "AUTHENTICATION_SUCCESS"
+            if kind == "AddUserAccount":
+                name = params.get("accountName", "")
+                if not name:
+                    return "FAILED"
+                if name not in agent["accounts"]:
+                    agent["accounts"].append(name)
+                return "SUCCESS"
+            if kind == "UpdateUserAddTime":
+                agent["userAddTime"] = int(time.time())
+                return "SUCCESS"
+            if kind == "FetchJob":
+                jobs, agent["jobs"] = agent["jobs"], []
+                return "\n".join(jobs)
+            if kind == "JobResult":
+                agent["results"].append({k: params.get(k, "") for k in ("jobId", "status", "message")})
+                return "SUCCESS"
+        return "UNKNOWN_REQUEST"
+
+    def queue(self, name, job):
+        with self.lock:
+            if name not in self.agents:
+                return "UNKNOWN_AGENT"
+            self.agents[name]["jobs"].append(job)
+            return "QUEUED"
+
+    def status(self, name):
+        with self.lock:
+            agent = self.agents.get(name)
+            if agent is None:
+                return "UNKNOWN_AGENT"
+            return json.dumps({k: agent[k] for k in ("accounts", "userAddTime", "jobs", "results")})
 
 
 def handle(agents, params):
@@ -44,7 +101,14 @@ def handle(agents, params):
     if kind == "PingTest":
         return "PING_SUCCESSS"
     if kind in ("InstallAgent", "ReinstallAgent"):
-        return agents.register(params.get("agentname", ""), params.get("installKey", ""), kind == "ReinstallAgent")
+        return agents.register(params.get("agentname", ""), params.get("installKey", ""), params.get("orgKey", ""),
+                               kind == "ReinstallAgent")
+    if kind in ("AuthenticateAgent", "AddUserAccount", "UpdateUserAddTime", "FetchJob", "JobResult"):
+        return agents.with_token(params)
+    if kind == "QueueJob":
+        return agents.queue(params.get("agentname", ""), params.get("job", ""))
+    if kind == "AgentStatus":
+        return agents.status(params.get("agentname", ""))
     return "UNKNOWN_REQUEST"
 
 
@@ -59,10 +123,14 @@ def make_handler(agents):
             return merged
 
         def _answer(self):
-            if urlsplit(self.path).path != "/servlet/AgentServlet":
+            path = urlsplit(self.path).path
+            if path == "/":
+                body = b"agent server stand-in"
+            elif path == "/servlet/AgentServlet":
+                body = handle(agents, self._params()).encode("utf-8")
+            else:
                 self.send_error(404)
                 return
-            body = handle(agents, self._params()).encode("utf-8")
             self.send_response(200)
             self.send_header("Content-Type", "text/plain; charset=utf-8")
             self.send_header("Content-Length", str(len(body)))
@@ -105,6 +173,7 @@ def main():
     parser = argparse.ArgumentParser()
     parser.add_argument("--port", type=int, default=0)
     parser.add_argument("--keys", default="", help="install keys, comma separated")
+    parser.add_argument("--org-key", default=None, help="the organization key registrations must carry")
     args = parser.parse_args()
     folder = tempfile.mkdtemp(prefix="agentserver-")
     tag = secrets.token_hex(4)
@@ -112,7 +181,7 @@ def main():
     trust(cert, tag)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(cert, key)
-    server = ThreadingHTTPServer(("127.0.0.1", args.port), make_handler(Agents(k for k in args.keys.split(",") if k)))
+    server = ThreadingHTTPServer(("127.0.0.1", args.port), make_handler(Agents((k for k in args.keys.split(",") if k), args.org_key)))
     server.socket = context.wrap_socket(server.socket, server_side=True)
     print("LISTENING 127.0.0.1:%d" % server.server_address[1], flush=True)
     server.serve_forever()
