@@ -100,6 +100,9 @@ namespace Installer
         private static extern bool ControlService(IntPtr hService, uint dwControl, ref SERVICE_STATUS lpServiceStatus);
 
         [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool QueryServiceStatus(IntPtr hService, ref SERVICE_STATUS lpServiceStatus);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
         private static extern bool DeleteService(IntPtr hService);
 
         [DllImport("advapi32.dll", SetLastError = true)]
@@ -207,6 +210,103 @@ namespace Installer
             return status;
         }
 
+        public static bool ServiceIsInstalled(string serviceName)
+        {
+            return "SERVICE_AVAILABLE".Equals(isServiceAvailable(serviceName));
+        }
+
+        /// <summary>Throws when the service cannot be opened or started.</summary>
+        public static void StartService(string serviceName)
+        {
+            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
+            try
+            {
+                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
+                if (serviceHandle == IntPtr.Zero)
+                {
+                    throw new ApplicationException("Could not open service " + serviceName + ".");
+                }
+                try
+                {
+                    if (!StartService(serviceHandle, 0, IntPtr.Zero))
+                    {
+                        throw new ApplicationException("Failed to start service " + serviceName + ": error " + Marshal.GetLastWin32Error() + ".");
+                    }
+                    Log.LogMessage("Service " + serviceName + " started.", true);
+                }
+                finally
+                {
+                    CloseServiceHandle(serviceHandle);
+                }
+            }
+            finally
+            {
+                CloseServiceHandle(scmHandle);
+            }
+        }
+
+        /// <summary>Stops the service when it runs, then deletes it; throws when it is not installed or not deleted.</summary>
+        public static void Uninstall(string serviceName)
+        {
+            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
+            try
+            {
+                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
+                if (serviceHandle == IntPtr.Zero)
+                {
+                    throw new ApplicationException("Service " + serviceName + " is not installed.");
+                }
+                try
+                {
+                    SERVICE_STATUS status = new SERVICE_STATUS();
+                    if (QueryServiceStatus(serviceHandle, ref status) && status.dwCurrentState != (int)ServiceState.Stopped)
+                    {
+                        ControlService(serviceHandle, /*SERVICE_CONTROL_STOP*/1, ref status);
+                    }
+                    if (!DeleteService(serviceHandle))
+                    {
+                        throw new ApplicationException("Could not delete service " + serviceName + ": error " + Marshal.GetLastWin32Error() + ".");
+                    }
+                    Log.LogMessage("Service " + serviceName + " deleted.", true);
+                }
+                finally
+                {
+                    CloseServiceHandle(serviceHandle);
+                }
+            }
+            finally
+            {
+                CloseServiceHandle(scmHandle);
+            }
+        }
+
+        /// <summary>NotFound when the service is not installed, Unknown when its state cannot be read.</summary>
+        public static ServiceState GetServiceStatus(string serviceName)
+        {
+            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
+            try
+            {
+                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.QueryStatus);
+                if (serviceHandle == IntPtr.Zero)
+                {
+                    return ServiceState.NotFound;
+                }
+                try
+                {
+                    SERVICE_STATUS status = new SERVICE_STATUS();
+                    return QueryServiceStatus(serviceHandle, ref status) ? (ServiceState)status.dwCurrentState : ServiceState.Unknown;
+                }
+                finally
+                {
+                    CloseServiceHandle(serviceHandle);
+                }
+            }
+            finally
+            {
+                CloseServiceHandle(scmHandle);
+            }
+        }
+
         /// <summary>
         /// Reuses the service if it already exists, otherwise creates it. Install and start
         /// failures are thrown and caught below, so the caller sees them only as "Error:" lines in
@@ -217,7 +317,9 @@ namespace Installer
             IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
             try
             {
-                if (!File.Exists(fileName))
+                // The binary path may be a quoted executable followed by its arguments.
+                string exePath = fileName.StartsWith("\"") ? fileName.Substring(1, fileName.IndexOf('"', 1) - 1) : fileName;
+                if (!File.Exists(exePath))
                 {
                     response.Append(fileName + " not found in Installation Directory\n");
                     Log.LogMessage(fileName + " not found in Installation Directory\n");
@@ -291,6 +393,20 @@ namespace Installer
                 CloseServiceHandle(scmHandle);
             }
         }
+    }
+
+    /// <summary>The Windows service states, as SERVICE_STATUS.dwCurrentState reports them.</summary>
+    public enum ServiceState
+    {
+        Unknown = -1,
+        NotFound = 0,
+        Stopped = 1,
+        StartPending = 2,
+        StopPending = 3,
+        Running = 4,
+        ContinuePending = 5,
+        PausePending = 6,
+        Paused = 7
     }
 
     public struct MEA_INTERFACE_SERVER_HTTP_CONFIGURATIONS

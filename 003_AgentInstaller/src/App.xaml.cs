@@ -9,6 +9,8 @@ using System.Text.RegularExpressions;
 using Serilog;
 
 using Application = System.Windows.Application;
+using ApplicationData = AgentLibrary.ApplicationData;
+using Win32ServiceInstaller = Installer.ServiceInstaller;
 
 namespace AgentInstaller
 {

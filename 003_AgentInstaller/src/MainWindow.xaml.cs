@@ -6,6 +6,7 @@ using AgentInstaller.Utils;
 using AgentInstaller.TabControls;
 using AgentLibrary.ApplicationData;
 using AgentLibrary.utils;
+using Win32ServiceInstaller = Installer.ServiceInstaller;
 
 
 namespace AgentInstaller

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Security.Permissions;
 using System.Security.Principal;
+using ServiceState = Installer.ServiceState;
+using Win32ServiceInstaller = Installer.ServiceInstaller;
 
 namespace AgentInstaller.Utils
 {

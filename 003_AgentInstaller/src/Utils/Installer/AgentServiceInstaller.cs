@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using ServiceState = Installer.ServiceState;
+using Win32ServiceInstaller = Installer.ServiceInstaller;
 
 namespace AgentInstaller.Utils.Installer
 {
