@@ -69,6 +69,9 @@ namespace Agent.Tests
         private ProgramFolder Installer()
         {
             var folder = new ProgramFolder("001_Installer");
+            // What an earlier run from the build folder left there is no part of this one.
+            File.Delete(folder.File("authtoken.dat"));
+            File.Delete(folder.File("install.log"));
             folder.Run("install.exe", "setServerConfig", "serverport", server.Port.ToString());
             return folder;
         }

@@ -25,7 +25,7 @@ namespace Microsoft.Web.Administration
         {
             this.file = file;
             document = XDocument.Load(file);
-            Sites = new SiteCollection(this, document.Root.Elements("site").Select(e => new Site(this, e)).ToList());
+            Sites = new SiteCollection(document.Root.Elements("site").Select(e => new Site(this, e)).ToList());
         }
 
         public static string SitesFile
@@ -65,7 +65,7 @@ namespace Microsoft.Web.Administration
     {
         private readonly List<Site> sites;
 
-        internal SiteCollection(ServerManager manager, List<Site> sites)
+        internal SiteCollection(List<Site> sites)
         {
             this.sites = sites;
         }
