@@ -218,45 +218,25 @@ namespace Installer
         /// <summary>Throws when the service cannot be opened or started.</summary>
         public static void StartService(string serviceName)
         {
-            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
-            try
-            {
-                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
-                if (serviceHandle == IntPtr.Zero)
-                {
-                    throw new ApplicationException("Could not open service " + serviceName + ".");
-                }
-                try
+            WithService(serviceName, ServiceAccessRights.AllAccess,
+                () => throw new ApplicationException("Could not open service " + serviceName + "."),
+                serviceHandle =>
                 {
                     if (!StartService(serviceHandle, 0, IntPtr.Zero))
                     {
                         throw new ApplicationException("Failed to start service " + serviceName + ": error " + Marshal.GetLastWin32Error() + ".");
                     }
                     Log.LogMessage("Service " + serviceName + " started.", true);
-                }
-                finally
-                {
-                    CloseServiceHandle(serviceHandle);
-                }
-            }
-            finally
-            {
-                CloseServiceHandle(scmHandle);
-            }
+                    return true;
+                });
         }
 
         /// <summary>Stops the service when it runs, then deletes it; throws when it is not installed or not deleted.</summary>
         public static void Uninstall(string serviceName)
         {
-            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
-            try
-            {
-                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
-                if (serviceHandle == IntPtr.Zero)
-                {
-                    throw new ApplicationException("Service " + serviceName + " is not installed.");
-                }
-                try
+            WithService(serviceName, ServiceAccessRights.AllAccess,
+                () => throw new ApplicationException("Service " + serviceName + " is not installed."),
+                serviceHandle =>
                 {
                     SERVICE_STATUS status = new SERVICE_STATUS();
                     if (QueryServiceStatus(serviceHandle, ref status) && status.dwCurrentState != (int)ServiceState.Stopped)
@@ -268,33 +248,39 @@ namespace Installer
                         throw new ApplicationException("Could not delete service " + serviceName + ": error " + Marshal.GetLastWin32Error() + ".");
                     }
                     Log.LogMessage("Service " + serviceName + " deleted.", true);
-                }
-                finally
-                {
-                    CloseServiceHandle(serviceHandle);
-                }
-            }
-            finally
-            {
-                CloseServiceHandle(scmHandle);
-            }
+                    return true;
+                });
         }
 
         /// <summary>NotFound when the service is not installed, Unknown when its state cannot be read.</summary>
         public static ServiceState GetServiceStatus(string serviceName)
         {
-            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
-            try
-            {
-                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.QueryStatus);
-                if (serviceHandle == IntPtr.Zero)
-                {
-                    return ServiceState.NotFound;
-                }
-                try
+            return WithService(serviceName, ServiceAccessRights.QueryStatus,
+                () => ServiceState.NotFound,
+                serviceHandle =>
                 {
                     SERVICE_STATUS status = new SERVICE_STATUS();
                     return QueryServiceStatus(serviceHandle, ref status) ? (ServiceState)status.dwCurrentState : ServiceState.Unknown;
+                });
+        }
+
+        /// <summary>
+        /// Opens the service, runs action on its handle and closes both handles; whenMissing
+        /// answers when the service cannot be opened.
+        /// </summary>
+        private static T WithService<T>(string serviceName, ServiceAccessRights access, Func<T> whenMissing, Func<IntPtr, T> action)
+        {
+            IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
+            try
+            {
+                IntPtr serviceHandle = OpenService(scmHandle, serviceName, access);
+                if (serviceHandle == IntPtr.Zero)
+                {
+                    return whenMissing();
+                }
+                try
+                {
+                    return action(serviceHandle);
                 }
                 finally
                 {
