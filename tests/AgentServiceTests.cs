@@ -26,7 +26,9 @@ namespace Agent.Tests
                 foreach (var pair in folder.Environment) info.EnvironmentVariables[pair.Key] = pair.Value;
                 Process.Start(info).WaitForExit();
                 string pid = null;
-                for (int i = 0; i < 100 && !(folder.Read("logs/agent.log").Contains("Service stopped") && (pid = folder.Read("lock").Trim()).Length > 0); i++) Thread.Sleep(100);
+                // mono-service catches SIGTERM only once OnStart has returned and its main thread polls for signals;
+                // a SIGTERM before that ends it, or is counted but never wakes it.
+                for (int i = 0; i < 100 && !(folder.Read("logs/agent.log").Contains("Service stopped") && (pid = folder.Read("lock").Trim()).Length > 0 && File.ReadAllText("/proc/" + pid + "/wchan").Contains("poll")); i++) Thread.Sleep(100);
                 Assert.False(string.IsNullOrEmpty(pid), "no lock file: " + folder.Read("logs/agent.log"));
                 Process.Start("kill", pid).WaitForExit();
                 for (int i = 0; i < 100 && File.Exists(folder.File("lock")); i++) Thread.Sleep(100);
