@@ -26,7 +26,10 @@ namespace Agent.Tests
         {
             using (var folder = new ProgramFolder("001_Installer"))
             {
-                Assert.Contains("Configuration updated successfully.", folder.Run("install.exe", "setServerConfig", "ServerPort", "9443"));
+                // Started from another folder, it edits the settings file beside it.
+                folder.WorkingDirectory = Path.GetTempPath();
+                Assert.Contains("Configuration updated successfully.", folder.Run(folder.File("install.exe"), "setServerConfig", "ServerPort", "9443"));
+                folder.WorkingDirectory = null;
                 folder.Run("install.exe", "setServerConfig", "servername", "agents.example");
                 folder.Run("install.exe", "setServerConfig", "serverip", "127.0.0.2");
                 folder.Run("install.exe", "setServerConfig", "loglevel", "1");
@@ -99,7 +102,7 @@ namespace Agent.Tests
                 Assert.Equal("SUCCESS", folder.RegistryValue(@"SOFTWARE\KMPAGENT", "INSTALLSTATUS"));
                 Assert.Contains("Service started successfully", folder.Read("install.log"));
                 string service = folder.Read("scm/KEYMANAGERPLUSAGENT");
-                Assert.Contains("display=KeyManagerPlus Agent\npath=" + folder.File("ONPREMKMPAGENT.exe") + "\n", service);
+                Assert.Contains("display=KeyManagerPlus Agent\npath=\"" + folder.File("ONPREMKMPAGENT.exe") + "\"\n", service);
                 Assert.Contains("state=4", service);
                 string header = folder.Read("mehostinterface.txt");
                 Assert.Contains("container=CTR-02-KMPOP1 server=SVR-02-KMPOP1", header);

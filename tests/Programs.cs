@@ -17,6 +17,8 @@ namespace Agent.Tests
         public static readonly string Root = FindRoot();
         public readonly string Path;
         public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
+        /// <summary>Where Run starts the program; its own folder when null.</summary>
+        public string WorkingDirectory;
 
         public ProgramFolder(string project)
         {
@@ -39,7 +41,7 @@ namespace Agent.Tests
         {
             var info = new ProcessStartInfo("mono", exe + " " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
-                WorkingDirectory = Path,
+                WorkingDirectory = WorkingDirectory ?? Path,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,

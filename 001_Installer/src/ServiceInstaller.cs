@@ -70,7 +70,7 @@ namespace Installer
             public string lpDescription;
         }
 
-        [DllImport("advapi32.dll", SetLastError = true)]
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern bool ChangeServiceConfig2(
             IntPtr hService,
             int dwInfoLevel,
@@ -194,8 +194,10 @@ namespace Installer
             string status = "SERVICE_NOT_AVAILABLE";
             try
             {
-                if (OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess) != IntPtr.Zero)
+                IntPtr serviceHandle = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
+                if (serviceHandle != IntPtr.Zero)
                 {
+                    CloseServiceHandle(serviceHandle);
                     return "SERVICE_AVAILABLE";
                 }
             }
@@ -301,6 +303,7 @@ namespace Installer
         public static void InstallAndStart(string serviceName, string displayName, string fileName, StringBuilder response, string serviceDescription = null)
         {
             IntPtr scmHandle = OpenSCManager(null, null, ScmAccessRights.AllAccess);
+            IntPtr hService = IntPtr.Zero;
             try
             {
                 // The binary path may be a quoted executable followed by its arguments.
@@ -314,12 +317,12 @@ namespace Installer
 
                 // If this open succeeds, CreateService is skipped, and the existing service's
                 // configuration (path, start type, display name) is left unchanged.
-                IntPtr hService = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
+                hService = OpenService(scmHandle, serviceName, ServiceAccessRights.AllAccess);
                 if (hService == IntPtr.Zero)
                 {
                     // Registers the service to run in its own process and to start automatically.
-                    // fileName becomes the binary path, and null account and password arguments
-                    // mean it runs as LocalSystem.
+                    // fileName becomes the binary path, quoted unless it already starts with a
+                    // quote, and null account and password arguments mean it runs as LocalSystem.
                     hService = CreateService(
                         scmHandle,
                         serviceName,
@@ -328,7 +331,7 @@ namespace Installer
                         SERVICE_WIN32_OWN_PROCESS,
                         SERVICE_BOOT_FLAG_AUTO_START,
                         SERVICE_ERROR_NORMAL,
-                        fileName,
+                        fileName.StartsWith("\"") ? fileName : "\"" + fileName + "\"",
                         null,
                         IntPtr.Zero,
                         null,
@@ -376,6 +379,10 @@ namespace Installer
             }
             finally
             {
+                if (hService != IntPtr.Zero)
+                {
+                    CloseServiceHandle(hService);
+                }
                 CloseServiceHandle(scmHandle);
             }
         }

@@ -62,7 +62,13 @@ namespace Installer
 
         static void Main(string[] args)
         {
-            // At least one argument is required; args[0] is read before any length check.
+            // At least one argument is required.
+            if (args.Length == 0)
+            {
+                Log.InfoLogMessage("Invalid usage or missing arguments.");
+                ShowUsage();
+                return;
+            }
             if (args[0].ToLower() == "setserverconfig")
             {
             	Log.InfoLogMessage(":::::::::::::::::::Server Config Update called:::::::::::");
@@ -311,8 +317,8 @@ private static void setServerConfig(string[] args)
                 return;
             }
 
-            // Path to your JSON config file (adjust as needed)
-            string configFile = "KMPData.json";
+            // The config file beside the program, the one that install reads.
+            string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KMPData.json");
             if (!File.Exists(configFile))
             {
                 Log.InfoLogMessage("Error: kmpdata.json file not found.");
@@ -340,6 +346,13 @@ private static void setServerConfig(string[] args)
 	    {
 	        Log.InfoLogMessage("Error: scheduleinterval must be at least 10.");
 	        Console.WriteLine("Error: scheduleinterval must be at least 10.");
+	        return;
+	    }
+
+	    if (propName == "serverport" && !int.TryParse(propValue, out _))
+	    {
+	        Log.InfoLogMessage("Error: serverport must be a number.");
+	        Console.WriteLine("Error: serverport must be a number.");
 	        return;
 	    }
 
