@@ -54,6 +54,10 @@ namespace Agent.Tests
             Assert.Contains("-----BEGIN CERTIFICATE-----", pem);
             Assert.Contains("-----BEGIN CERTIFICATE-----", Run("certificates_cn", machine + "\\My", "shop.local"));
             Assert.DoesNotContain("-----BEGIN CERTIFICATE-----", Run("certificates_cn", machine + "\\My", "other.local"));
+            // Found by its subject's common name, not its issuer's.
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 5 -subj /CN=signed.local -CA cert.pem -CAkey key.pem -keyout signed.key -out signed.pem");
+            Run("addCertificate", machine + "\\My", "signed.pem");
+            Assert.Contains("-----BEGIN CERTIFICATE-----", Run("certificates_cn", machine + "\\My", "signed.local"));
 
             Assert.Contains("Certificates successfully imported", Run("addPFXCertificate", "cert.pfx", "secret", machine + "\\My", "Root"));
             Assert.Contains("Store " + machine + "\\Pfx doesn't exists", Run("addPFXCertificate", "cert.pfx", "secret", machine + "\\Pfx", "Root"));

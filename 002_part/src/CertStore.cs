@@ -191,6 +191,8 @@ public static void Main(String[] args)
                 else{
                     System.Console.WriteLine("KMPSTATUS:UPDATE_BIND_SUCCESS="+bindInfo+"_SITENAME="+siteName);
                 }
+                    }else{
+                        System.Console.WriteLine("KMPERROR:UPDATE_ERROR_UNABLETOADD_BINDINFO="+bindInfo+"_SITENAME="+siteName);
                     }
                 }else{
                         System.Console.WriteLine("KMPERROR:UPDATE_ERROR_BINDINFO="+bindInfo+"_SITENAME="+siteName);
@@ -439,11 +441,11 @@ public static void Main(String[] args)
             X509Certificate2Collection certs;
             if (certName!=null)
             {
-                 // This is a pre-filter by issuer name. The loop below keeps only certificates
+                 // This is a pre-filter by subject name. The loop below keeps only certificates
                  // whose simple name equals certName exactly, so a certificate is printed only
                  // when both tests pass.
                  X509Certificate2Collection commonNameCerts =
-              foundCerts.Find(X509FindType.FindByIssuerName, certName,
+              foundCerts.Find(X509FindType.FindBySubjectName, certName,
               false);
                 certs=commonNameCerts;
             }else{
@@ -699,9 +701,9 @@ public static void Main(String[] args)
 /// </summary>
 static X509Certificate getCertificateHashFromStore(string machineName, string storeName, string thumbprint)
 {
+            X509Store certStore = new X509Store(machineName+"\\"+storeName, StoreLocation.LocalMachine);
             try
             {
-                    X509Store certStore = new X509Store(machineName+"\\"+storeName, StoreLocation.LocalMachine);
                     certStore.Open(OpenFlags.OpenExistingOnly);
                     byte[] certHash = Encoding.ASCII.GetBytes(thumbprint);
     
@@ -725,6 +727,10 @@ static X509Certificate getCertificateHashFromStore(string machineName, string st
             {
                     System.Console.WriteLine("Couldnot open Store:"+ machineName+"\\"+storeName);
                     throw e; // to propogate to the caller
+            }
+            finally
+            {
+                    certStore.Close();
             }
 }
 }
