@@ -107,6 +107,7 @@ namespace Agent.Tests
             // The host is registered under the first key.
             InstallationData.InstallationKey = AgentServer.OtherKey;
             Assert.Equal("Reinstalling the Agent...\nAgent authentication failed\n", AgentInstallationUtil.ReinstallAgent());
+            Assert.Equal(ServiceState.Running, ServiceInstaller.GetServiceStatus(ServiceData.ServiceName));
         }
     }
 

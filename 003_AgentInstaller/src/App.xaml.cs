@@ -10,6 +10,7 @@ using Serilog;
 
 using Application = System.Windows.Application;
 using ApplicationData = AgentLibrary.ApplicationData;
+using ServiceState = Installer.ServiceState;
 using Win32ServiceInstaller = Installer.ServiceInstaller;
 
 namespace AgentInstaller
@@ -29,6 +30,8 @@ namespace AgentInstaller
             #region Verify files Signature
 
             string errorMessage;
+            // The command line's exit code: 0 once the command has done its work.
+            int exitCode = 1;
 
             // The path is set here only when it is still null, so that the conf folder can be
             // resolved. Command-line mode later overwrites it with the current directory anyway.
@@ -80,7 +83,7 @@ namespace AgentInstaller
             AgentUtil.LoadAgentConf();
 
             // A failed signature check stops everything. The message goes to a dialog in GUI mode
-            // or to the parent console in command mode. The exit code is 0 either way.
+            // or to the parent console in command mode. The exit code is 1 either way.
             if (!SecurityUtils.VerifyAllAgentFileSignature(out errorMessage))
             {
                 if(e.Args.Length == 0)
@@ -96,7 +99,7 @@ namespace AgentInstaller
                     ConsoleUtil.ExitFromCmd();
                     ConsoleUtil.FreeConsole();
                 }  
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
             #endregion
 
@@ -168,7 +171,9 @@ namespace AgentInstaller
                                 // together with InstallationKey.
                                 InstallationData.InstallationType = 0;
                                 InstallationData.InstallationKey = installationKey;
+                                bool installed = Win32ServiceInstaller.ServiceIsInstalled(ApplicationData.ServiceData.ServiceName);
                                 InstallationHandler.Installviacmd();
+                                exitCode = !installed && Win32ServiceInstaller.GetServiceStatus(ApplicationData.ServiceData.ServiceName) == ServiceState.Running ? 0 : 1;
                             }
                             break;
                         case "update":
@@ -177,6 +182,7 @@ namespace AgentInstaller
                                 InstallationData.InstallationType = 1;
                                 InstallationData.InstallationKey = installationKey;
                                 InstallationHandler.Installviacmd();
+                                exitCode = Win32ServiceInstaller.GetServiceStatus(ApplicationData.ServiceData.ServiceName) == ServiceState.Running ? 0 : 1;
                             }
                             break;
                         case "start":
@@ -185,17 +191,18 @@ namespace AgentInstaller
 
                             try
                             {
-                                // After the "not installed" message, StartService is still called.
-                                // If the service is missing, the exception that follows produces
-                                // the failure message as well.
+                                // A missing service gets the "not installed" message only.
                                 if (!Win32ServiceInstaller.ServiceIsInstalled(ApplicationData.ServiceData.ServiceName))
                                 {
                                     Console.WriteLine("Agent not installed. Kindly Install and try again");
                                 }
-
-                                Win32ServiceInstaller.StartService(ApplicationData.ServiceData.ServiceName);
-                                Console.WriteLine("Service Started successfully");
-                                LogUtil.Log(LogUtil.LOGLEVELINFO, $"Service started successfully.");
+                                else
+                                {
+                                    Win32ServiceInstaller.StartService(ApplicationData.ServiceData.ServiceName);
+                                    Console.WriteLine("Service Started successfully");
+                                    LogUtil.Log(LogUtil.LOGLEVELINFO, $"Service started successfully.");
+                                    exitCode = 0;
+                                }
                             }
                             catch (Exception ex)
                             {
@@ -217,10 +224,13 @@ namespace AgentInstaller
                                     {
                                         Console.WriteLine("Agent not installed. Kindly Install and try again");
                                     }
-
-                                    Win32ServiceInstaller.StopService(ApplicationData.ServiceData.ServiceName);
-                                    Console.WriteLine("Service Stopped successfully");
-                                    LogUtil.Log(LogUtil.LOGLEVELINFO, $"Service Stopped successfully.");
+                                    else
+                                    {
+                                        Win32ServiceInstaller.StopService(ApplicationData.ServiceData.ServiceName);
+                                        Console.WriteLine("Service Stopped successfully");
+                                        LogUtil.Log(LogUtil.LOGLEVELINFO, $"Service Stopped successfully.");
+                                        exitCode = 0;
+                                    }
                                 
                             }
                             catch (Exception ex)
@@ -241,10 +251,13 @@ namespace AgentInstaller
                                 {
                                     Console.WriteLine("Agent not installed. Kindly Install and try again");
                                 }
-
-                                Win32ServiceInstaller.Uninstall(ApplicationData.ServiceData.ServiceName);
-                                Console.WriteLine("Service uninstalled successfully");
-                                LogUtil.Log(LogUtil.LOGLEVELINFO, $"Service uninstalled successfully.");
+                                else
+                                {
+                                    Win32ServiceInstaller.Uninstall(ApplicationData.ServiceData.ServiceName);
+                                    Console.WriteLine("Service uninstalled successfully");
+                                    LogUtil.Log(LogUtil.LOGLEVELINFO, $"Service uninstalled successfully.");
+                                    exitCode = 0;
+                                }
                             }
                             catch (Exception ex)
                             {
@@ -266,10 +279,13 @@ namespace AgentInstaller
                                     {
                                         Console.WriteLine("Agent not installed. Kindly Install and try again");
                                     }
-
-                                    Win32ServiceInstaller.Uninstall(ApplicationData.ServiceData.ServiceName);
-                                    Console.WriteLine("Agent Service uninstalled successfully");
-                                    LogUtil.Log(LogUtil.LOGLEVELINFO, $"Agent Service uninstalled successfully.");
+                                    else
+                                    {
+                                        Win32ServiceInstaller.Uninstall(ApplicationData.ServiceData.ServiceName);
+                                        Console.WriteLine("Agent Service uninstalled successfully");
+                                        LogUtil.Log(LogUtil.LOGLEVELINFO, $"Agent Service uninstalled successfully.");
+                                        exitCode = 0;
+                                    }
                                     
                                 }
                                 catch (Exception ex)
@@ -295,9 +311,8 @@ namespace AgentInstaller
             }
             #endregion
 
-            // Every command-line path ends here with exit code 1, whether or not the operation
-            // succeeded. Only the signature-failure path above exits with 0.
-            Environment.Exit(1);
+            // Every command-line path ends here: 0 when the command succeeded, 1 otherwise.
+            Environment.Exit(exitCode);
         }
 
         

@@ -164,6 +164,7 @@ namespace AgentInstaller
             catch (Exception ex)
             {
                 LogUtil.Log(LogUtil.LOGLEVELINFO, $"Exception occured during installation : {ex.Message}.");
+                System.Windows.MessageBox.Show($"Exception occured during installation : {ex.Message}.");
             }
         }
 
@@ -239,8 +240,7 @@ namespace AgentInstaller
                 }
 
                 // Install is disabled while the service exists and Uninstall is disabled while it
-                // does not. With type 1 the button keeps whatever text and enabled state it had
-                // before.
+                // does not. With another type the button reads Next and keeps its enabled state.
                 if(InstallationData.InstallationType == 0)
                 {
                     if (NextButton != null)
@@ -285,6 +285,10 @@ namespace AgentInstaller
                             NextButton.IsEnabled = true;
                         }
                     }
+                }
+                else if (NextButton != null)
+                {
+                    NextButton.Content = "Next";
                 }
 
                 InstallationTypeHeaderButtonTextBlock.Foreground = new SolidColorBrush(Colors.Gray);

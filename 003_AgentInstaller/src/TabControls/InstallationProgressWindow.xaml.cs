@@ -50,11 +50,13 @@ namespace AgentInstaller.TabControls {
         }
 
         /// <summary>
-        /// Runs every time the control is loaded, so loading it more than once attaches the
-        /// handlers again and each run then installs more than once.
+        /// Runs every time the control is loaded; the handlers are removed before they are
+        /// attached, so each run installs once however often the control loads.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e) {
             InstallationProgressBar.IsIndeterminate = true;
+            backgroundWorker.DoWork -= BackgroundWorker_DoWork;
+            backgroundWorker.RunWorkerCompleted -= BackgroundWorker_RunWorkerCompleted;
             backgroundWorker.DoWork += BackgroundWorker_DoWork;
             backgroundWorker.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
         }
@@ -67,9 +69,8 @@ namespace AgentInstaller.TabControls {
         }
 
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            // Result is null if Install threw, because the as cast fails silently, and the result
-            // text is then cleared.
-            _installationProgressWindowViewModel.InstallationResult = e.Result as string;
+            // If Install threw, reading Result would throw again, so its message is shown instead.
+            _installationProgressWindowViewModel.InstallationResult = e.Error != null ? e.Error.Message : e.Result as string;
             InstallationProgressBar.IsIndeterminate = false;
             InstallationProgressBar.Value = 100d;
         }

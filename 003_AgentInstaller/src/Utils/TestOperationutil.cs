@@ -4,7 +4,7 @@ using AgentLibrary.utils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Security.Permissions;
+using Microsoft.Win32;
 using System.Security.Principal;
 using ServiceState = Installer.ServiceState;
 using Win32ServiceInstaller = Installer.ServiceInstaller;
@@ -77,9 +77,11 @@ namespace AgentInstaller.Utils
             OperationComponentControl operationComponentControl = (OperationComponentControl)e.Argument;
             try
             {
-                // Success needs a non-empty response body. An empty body sets no result here.
+                // Success needs a non-empty response body. An empty body is a failure.
                 if (!string.IsNullOrEmpty(RequestCallManager.GetRequest(ServerData.BaseUri, "")))
                     e.Result = new KeyValuePair<OperationComponentControl, KeyValuePair<bool, string>>(operationComponentControl, new KeyValuePair<bool, string>(true, "Status : Success"));
+                else
+                    e.Result = new KeyValuePair<OperationComponentControl, KeyValuePair<bool, string>>(operationComponentControl, new KeyValuePair<bool, string>(false, "Status : Failed"));
             }
             catch (Exception ex)
             {
@@ -137,14 +139,14 @@ namespace AgentInstaller.Utils
         }
 
         /// <summary>
-        /// Any exception from the permission demand counts as no write access.
+        /// Opens the key under HKEY_LOCAL_MACHINE for writing; any exception, such as access
+        /// denied, counts as no write access.
         /// </summary>
         public static bool CanWriteKey(string key)
         {
             try
             {
-                RegistryPermission registryPermission = new RegistryPermission(RegistryPermissionAccess.Write, key);
-                registryPermission.Demand();
+                Registry.LocalMachine.OpenSubKey(key.Substring(key.IndexOf('\\') + 1), true)?.Close();
                 return true;
             }
             catch
@@ -154,14 +156,14 @@ namespace AgentInstaller.Utils
         }
 
         /// <summary>
-        /// Any exception from the permission demand counts as no read access.
+        /// Opens the key under HKEY_LOCAL_MACHINE for reading; any exception, such as access
+        /// denied, counts as no read access.
         /// </summary>
         public static bool CanReadKey(string key)
         {
             try
             {
-                RegistryPermission registryPermission = new RegistryPermission(RegistryPermissionAccess.Read, key);
-                registryPermission.Demand();
+                Registry.LocalMachine.OpenSubKey(key.Substring(key.IndexOf('\\') + 1), false)?.Close();
                 return true;
             }
             catch

@@ -95,12 +95,6 @@ namespace AgentInstaller.Utils.Installer
             StringBuilder stringBuilder = new StringBuilder();
             try
             {
-                // The service is stopped first so it is not running while its registry values are
-                // replaced.
-                if (Win32ServiceInstaller.ServiceIsInstalled(ServiceData.ServiceName))
-                {
-                    Win32ServiceInstaller.StopService(ServiceData.ServiceName);
-                }
                 LogUtil.Log(LogUtil.LOGLEVELINFO, "Reinstallation Started.");
                 stringBuilder.Append("Reinstalling the Agent...\n");
                 string installationKey = InstallationData.InstallationKey;
@@ -118,6 +112,12 @@ namespace AgentInstaller.Utils.Installer
                     {
                         stringBuilder.Append("Invalid Organization Agent Key\n.");
                         return stringBuilder.ToString();
+                    }
+                    // The service is stopped once the server has accepted the agent, so it is not
+                    // running while its registry values are replaced.
+                    if (Win32ServiceInstaller.ServiceIsInstalled(ServiceData.ServiceName))
+                    {
+                        Win32ServiceInstaller.StopService(ServiceData.ServiceName);
                     }
                     RegistryUtils.SaveInstallationPathInRegistry();
                     KeyValuePair<bool, StringBuilder> keyValuePair = RegistryUtils.AddAgentValuesInRegistry(stringBuilder, authtoken);
