@@ -118,7 +118,9 @@ namespace PMPAgentServiceProject
             {
                 try
                 {
-                    secs = double.Parse(AgentDetails.ScheduleInterval) * 1000;
+                    // Zero or less is invalid too, as the timer refuses it.
+                    double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
+                    secs = interval > 0 ? interval : throw new FormatException();
                 }
                 catch
                 {
@@ -127,7 +129,6 @@ namespace PMPAgentServiceProject
                 }
             }
 
-            // A parsed value of zero or less would make the Interval setter throw here.
             timer.Interval = secs;
             timer.Enabled = true;
         }
@@ -156,7 +157,9 @@ namespace PMPAgentServiceProject
             {
                 try
                 {
-                    secs = double.Parse(AgentDetails.ScheduleInterval) * 1000;
+                    // Zero or less is invalid too, as the timer refuses it.
+                    double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
+                    secs = interval > 0 ? interval : throw new FormatException();
                 }
                 catch
                 {
@@ -183,9 +186,17 @@ namespace PMPAgentServiceProject
                     {
                         string timestr = forJson[2].Trim();
                         LogUtil.Log(LogUtil.LOGLEVELINFO, "Agent Halted for " + timestr + " minutes");
-                        // An unparseable minute value throws here and ends the tick before the
-                        // timer is re-enabled.
-                        secs = double.Parse(timestr) * 60 * 1000;
+                        // An unparseable minute value, or zero or less, keeps the schedule
+                        // interval, so the timer is still re-enabled below.
+                        try
+                        {
+                            double pause = double.Parse(timestr) * 60 * 1000;
+                            secs = pause > 0 ? pause : throw new FormatException();
+                        }
+                        catch
+                        {
+                            LogUtil.Log(LogUtil.LOGLEVELINFO, "Invalid halt time " + timestr + ". The schedule interval is kept.");
+                        }
                     }
                 }
             }
