@@ -95,10 +95,10 @@ namespace Installer
             // Read and store the JSON
             string jsonText = File.ReadAllText(jsonFilePath);
 
-            // STEP 1: Trim leading whitespace
+            // Trim leading whitespace
             jsonText = jsonText.TrimStart();
 
-            // STEP 2: Save the cleaned text
+            // Save the cleaned text
             File.WriteAllText(jsonFilePath, jsonText);
             // The file is rewritten without leading whitespace before parsing, so the copy on disk
             // changes on every install run.
@@ -158,8 +158,7 @@ namespace Installer
                     parameters.Add("orgKey", orgkey);
                     parameters.Add("caName", caname);
                     response = KWR.CallRequest(serverAPI, requestMethod, parameters, null, null, container);
-                    authtoken = response.ToString();
-                    authtoken = authtoken.Trim();
+                    authtoken = response.Trim();
                     if (authtoken.Equals("invalid user or installkey"))
                     {
                         Log.LogMessage("Invalid Key",false);
@@ -196,8 +195,7 @@ namespace Installer
                             // response, so the parse below reads the fresh token.
                             parameters["RequestType"] = "ReinstallAgent";
                             response = KWR.CallRequest(serverAPI, requestMethod, parameters, null, null, container);
-                            authtoken = response.ToString();
-                            authtoken = authtoken.Trim();
+                            authtoken = response.Trim();
                             
                         }
                     }
