@@ -125,7 +125,7 @@ public static void Main(String[] args)
             Site currentSite=sm.Sites[siteName];
             // Runs before the binding lookup, so a store or thumbprint problem stops the command
             // before any binding is changed.
-            byte[] certHash= getCertificateHashFromStore(machineName,storeName,thumbPrint).GetCertHash();
+            byte[] certHash= getCertificateFromStore(machineName,storeName,thumbPrint).GetCertHash();
             // -1 means the site has no binding with exactly this binding information, so a new one
             // is added. Otherwise the existing binding is removed and added again with the new
             // certificate.
@@ -226,7 +226,7 @@ public static void Main(String[] args)
                      }
             }
 
-            byte[] certHash= getCertificateHashFromStore(machineName,storeName,thumbPrint).GetCertHash();
+            byte[] certHash= getCertificateFromStore(machineName,storeName,thumbPrint).GetCertHash();
                 if(addNewBind(sm,siteName,true, bindInfo,storeName,certHash,isSNI))
                 {
                 System.Console.WriteLine("Successfully added binding");
@@ -296,7 +296,7 @@ public static void Main(String[] args)
             System.Console.WriteLine("Values::"+currentSite.Bindings[index]);
             if(index!=-1 && currentSite.Bindings[index]!=null){
 
-            byte[] certHash= getCertificateHashFromStore(machineName,storeName,thumbPrint).GetCertHash();
+            byte[] certHash= getCertificateFromStore(machineName,storeName,thumbPrint).GetCertHash();
             System.Console.WriteLine("Going to remcve the binding:"+currentSite.Bindings[index].BindingInformation);
                  if(removeBind(sm,siteName,index)){
                     System.Console.WriteLine("Removed successfully.Adding again");
@@ -444,10 +444,7 @@ public static void Main(String[] args)
                  // This is a pre-filter by subject name. The loop below keeps only certificates
                  // whose simple name equals certName exactly, so a certificate is printed only
                  // when both tests pass.
-                 X509Certificate2Collection commonNameCerts =
-              foundCerts.Find(X509FindType.FindBySubjectName, certName,
-              false);
-                certs=commonNameCerts;
+                certs=foundCerts.Find(X509FindType.FindBySubjectName, certName, false);
             }else{
                 certs=foundCerts;
             }
@@ -476,21 +473,21 @@ public static void Main(String[] args)
         // printed lines.
         foreach (StoreName name in (StoreName[])Enum.GetValues(typeof(StoreName)))
         {
-                X509Store store1 = new X509Store(name, StoreLocation.LocalMachine);
+                X509Store store = new X509Store(name, StoreLocation.LocalMachine);
 
                 try
                 {
-                    store1.Open(OpenFlags.OpenExistingOnly);
+                    store.Open(OpenFlags.OpenExistingOnly);
                     if (machineName.Equals(""))
                     {
-                    Console.WriteLine("{0}", store1.Name);
+                    Console.WriteLine("{0}", store.Name);
 
                     }else{
-                    Console.WriteLine("{0}\\{1}", machineName,store1.Name);
+                    Console.WriteLine("{0}\\{1}", machineName,store.Name);
 
                     }
 
-                    store1.Close();
+                    store.Close();
                 }
                 catch (CryptographicException)
                 {
@@ -603,7 +600,7 @@ public static void Main(String[] args)
                 // "AB01" after the dashes are removed.
                 String certificateHex = BitConverter.ToString(binding.CertificateHash).Replace("-", string.Empty);
                      responseBuffer+="\t"+binding.CertificateStoreName+"\\"+certificateHex+"\t";
-                    X509Certificate x509Cert = getCertificateHashFromStore(machineName,binding.CertificateStoreName, certificateHex);
+                    X509Certificate x509Cert = getCertificateFromStore(machineName,binding.CertificateStoreName, certificateHex);
                     String friendlyName = x509Cert != null ? new X509Certificate2(x509Cert).FriendlyName : "NO_CERT_FOUND"; 
                     responseBuffer+="\t"+friendlyName;
                 }else{
@@ -680,7 +677,7 @@ public static void Main(String[] args)
                 }
                 // sslFlags is written on every binding, including plain http ones, so an older
                 // value never carries over.
-                binding.SetAttributeValue("sslFlags", Convert.ToInt32(isSNI ? 1 : 0));
+                binding.SetAttributeValue("sslFlags", isSNI ? 1 : 0);
                 binding.BindingInformation = bindingInformation;
                 // The binding is only written after all attributes are set; CommitChanges then
                 // saves the configuration in one step.
@@ -699,14 +696,12 @@ public static void Main(String[] args)
 /// one certificate matches, printing a marker line for each case. Any failure to open the store is
 /// printed and then thrown again to the caller.
 /// </summary>
-static X509Certificate getCertificateHashFromStore(string machineName, string storeName, string thumbprint)
+static X509Certificate getCertificateFromStore(string machineName, string storeName, string thumbprint)
 {
             X509Store certStore = new X509Store(machineName+"\\"+storeName, StoreLocation.LocalMachine);
             try
             {
                     certStore.Open(OpenFlags.OpenExistingOnly);
-                    byte[] certHash = Encoding.ASCII.GetBytes(thumbprint);
-    
                     // Matching is by thumbprint only, with validOnly false, so expired or
                     // untrusted certificates are still found.
                     X509CertificateCollection certList = certStore.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false);
