@@ -166,10 +166,10 @@ namespace AgentInstaller
                         case "install":
                             {
                                 LogUtil.Log(LogUtil.LOGLEVELINFO, $"Installation Started.");
-                                // InstallationType 0 means a fresh install and 1 means an update,
-                                // the same values the wizard sets. Installviacmd reads them
-                                // together with InstallationKey.
-                                InstallationData.InstallationType = 0;
+                                // Install means a fresh install and ReInstall an update, the same
+                                // values the wizard sets. Installviacmd reads them together with
+                                // InstallationKey.
+                                InstallationData.InstallationType = InstallationType.Install;
                                 InstallationData.InstallationKey = installationKey;
                                 bool installed = Win32ServiceInstaller.ServiceIsInstalled(ApplicationData.ServiceData.ServiceName);
                                 InstallationHandler.Installviacmd();
@@ -179,7 +179,7 @@ namespace AgentInstaller
                         case "update":
                             {
                                 LogUtil.Log(LogUtil.LOGLEVELINFO, $"Reinstallation Started.");
-                                InstallationData.InstallationType = 1;
+                                InstallationData.InstallationType = InstallationType.ReInstall;
                                 InstallationData.InstallationKey = installationKey;
                                 InstallationHandler.Installviacmd();
                                 exitCode = Win32ServiceInstaller.GetServiceStatus(ApplicationData.ServiceData.ServiceName) == ServiceState.Running ? 0 : 1;

@@ -99,9 +99,9 @@ namespace AgentInstaller
         {
             try
             {
-                // Type 2 is uninstall, which needs no key, path or server settings. Each failed
-                // check sends the user back to the tab that owns the field.
-                if (InstallationData.InstallationType != 2)
+                // Uninstall needs no key, path or server settings. Each failed check sends the user
+                // back to the tab that owns the field.
+                if (InstallationData.InstallationType != InstallationType.Uninstall)
                 {
                     // Validate installation key
                     if (string.IsNullOrEmpty(InstallationData.InstallationKey))
@@ -241,7 +241,7 @@ namespace AgentInstaller
 
                 // Install is disabled while the service exists and Uninstall is disabled while it
                 // does not. With another type the button reads Next and keeps its enabled state.
-                if(InstallationData.InstallationType == 0)
+                if(InstallationData.InstallationType == InstallationType.Install)
                 {
                     if (NextButton != null)
                     {
@@ -266,7 +266,7 @@ namespace AgentInstaller
 
 
                 }
-                else if(InstallationData.InstallationType == 2)
+                else if(InstallationData.InstallationType == InstallationType.Uninstall)
                 {
                     if(NextButton != null) {
                         NextButton.Content = "Uninstall";

@@ -21,24 +21,24 @@ namespace AgentInstaller.TabControls {
         }
 
         /// <summary>
-        /// Runs on the worker thread. InstallationType 0 installs, 1 reinstalls and 2 uninstalls;
-        /// any other value falls back to a plain install without moving files. The returned string
+        /// Runs on the worker thread for the selected Install, ReInstall or Uninstall type; any
+        /// other value falls back to a plain install without moving files. The returned string
         /// becomes the final result text.
         /// </summary>
         internal string Install() {
             string result;
             switch (AgentLibrary.ApplicationData.InstallationData.InstallationType) {
-            case 0:
+            case AgentLibrary.ApplicationData.InstallationType.Install:
                 _installationProgressWindowViewModel.InstallationResult = "Installing the Agent..";
                 AgentInstallationUtil.MoveToInstallationDirectory();
                 result = AgentInstallationUtil.InstallAgent();
                 break;
-            case 1:
+            case AgentLibrary.ApplicationData.InstallationType.ReInstall:
                 _installationProgressWindowViewModel.InstallationResult = "Reinstalling the Agent..";
                 AgentInstallationUtil.MoveToInstallationDirectory();
                 result = AgentInstallationUtil.ReinstallAgent();
                 break;
-            case 2:
+            case AgentLibrary.ApplicationData.InstallationType.Uninstall:
                 _installationProgressWindowViewModel.InstallationResult = "Uninstalling the Agent..";
                 result = AgentInstallationUtil.UninstallAgent();
                 break;

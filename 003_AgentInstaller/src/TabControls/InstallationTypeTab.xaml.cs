@@ -46,19 +46,19 @@ namespace AgentInstaller.TabControls {
         /// </summary>
         private void TextboxesIsEnabledInInstallationItemUserControl() {
             switch (AgentLibrary.ApplicationData.InstallationData.InstallationType) {
-            case 0:
+            case AgentLibrary.ApplicationData.InstallationType.Install:
                 InstallUserControl.InstallationKeyTextBox.IsEnabled = true;
                 InstallUserControl.InstallationPathTextBox.IsEnabled = true;
                 ReinstallUserControl.InstallationKeyTextBox.IsEnabled = false;
                 ReinstallUserControl.InstallationPathTextBox.IsEnabled = false;
                 return;
-            case 1:
+            case AgentLibrary.ApplicationData.InstallationType.ReInstall:
                 InstallUserControl.InstallationKeyTextBox.IsEnabled = false;
                 InstallUserControl.InstallationPathTextBox.IsEnabled = false;
                 ReinstallUserControl.InstallationKeyTextBox.IsEnabled = true;
                 ReinstallUserControl.InstallationPathTextBox.IsEnabled = true;
                 return;
-            case 2:
+            case AgentLibrary.ApplicationData.InstallationType.Uninstall:
                 InstallUserControl.InstallationKeyTextBox.IsEnabled = false;
                 InstallUserControl.InstallationPathTextBox.IsEnabled = false;
                 ReinstallUserControl.InstallationKeyTextBox.IsEnabled = false;
@@ -74,13 +74,13 @@ namespace AgentInstaller.TabControls {
                 installationItemUserControl.TickBorder.BorderBrush = Brushes.Green;
                 installationItemUserControl.tick.Fill = Brushes.Green;
                 // Matching is by reference: any control other than Uninstall or Install, including
-                // an unexpected one, counts as reinstall (type 1).
+                // an unexpected one, counts as reinstall.
                 if (installationItemUserControl == UninstallUserControl) {
-                    AgentLibrary.ApplicationData.InstallationData.InstallationType = 2;
+                    AgentLibrary.ApplicationData.InstallationData.InstallationType = AgentLibrary.ApplicationData.InstallationType.Uninstall;
                 } else if (installationItemUserControl == InstallUserControl) {
-                    AgentLibrary.ApplicationData.InstallationData.InstallationType = 0;
+                    AgentLibrary.ApplicationData.InstallationData.InstallationType = AgentLibrary.ApplicationData.InstallationType.Install;
                 } else {
-                    AgentLibrary.ApplicationData.InstallationData.InstallationType = 1;
+                    AgentLibrary.ApplicationData.InstallationData.InstallationType = AgentLibrary.ApplicationData.InstallationType.ReInstall;
                 }
             }
         }

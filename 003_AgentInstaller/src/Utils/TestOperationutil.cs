@@ -102,13 +102,13 @@ namespace AgentInstaller.Utils
             }
             // Both checks always run, so the messages below can tell apart read-only, write-only
             // and no access.
-            bool result = CanReadKey(AppData.RegistryPath);
-            bool result2 = CanWriteKey(AppData.RegistryPath);
-            if (result && result2)
+            bool canRead = CanReadKey(AppData.RegistryPath);
+            bool canWrite = CanWriteKey(AppData.RegistryPath);
+            if (canRead && canWrite)
                 e.Result = new KeyValuePair<OperationComponentControl, KeyValuePair<bool, string>>(operationComponentControl, new KeyValuePair<bool, string>(true, "Read and Write"));
-            else if (result)
+            else if (canRead)
                 e.Result = new KeyValuePair<OperationComponentControl, KeyValuePair<bool, string>>(operationComponentControl, new KeyValuePair<bool, string>(false, "Status : Read only"));
-            else if (result2)
+            else if (canWrite)
                 e.Result = new KeyValuePair<OperationComponentControl, KeyValuePair<bool, string>>(operationComponentControl, new KeyValuePair<bool, string>(false, "Status : Write only"));
             else
                 e.Result = new KeyValuePair<OperationComponentControl, KeyValuePair<bool, string>>(operationComponentControl, new KeyValuePair<bool, string>(false, "Status : No Permissions"));

@@ -31,7 +31,6 @@ namespace AgentInstaller.Utils.Installer
             }
             LogUtil.Log(LogUtil.LOGLEVELINFO, "Installation Started.");
             stringBuilder.Append("Installing the Agent...\n");
-            string installationKey = InstallationData.InstallationKey;
             string authtoken = ServerUtils.getAuthtoken(InstallationData.InstallationRequestParameter);
             // A null or empty token writes nothing and returns only the "Installing" line.
             if (!string.IsNullOrEmpty(authtoken))
@@ -63,8 +62,7 @@ namespace AgentInstaller.Utils.Installer
                 RegistryUtils.SaveInstallationPathInRegistry();
                 KeyValuePair<bool, StringBuilder> keyValuePair = RegistryUtils.AddAgentValuesInRegistry(stringBuilder, authtoken);
                 stringBuilder = keyValuePair.Value;
-                bool key = keyValuePair.Key;
-                if (key)
+                if (keyValuePair.Key)
                 {
                     string path = InstallationData.InstallationPath;
                     string exeName = ServiceData.ExeName;
@@ -97,7 +95,6 @@ namespace AgentInstaller.Utils.Installer
             {
                 LogUtil.Log(LogUtil.LOGLEVELINFO, "Reinstallation Started.");
                 stringBuilder.Append("Reinstalling the Agent...\n");
-                string installationKey = InstallationData.InstallationKey;
                 string authtoken = ServerUtils.getAuthtoken(InstallationData.InstallationRequestParameter);
                 if (!string.IsNullOrEmpty(authtoken))
                 {
@@ -122,8 +119,7 @@ namespace AgentInstaller.Utils.Installer
                     RegistryUtils.SaveInstallationPathInRegistry();
                     KeyValuePair<bool, StringBuilder> keyValuePair = RegistryUtils.AddAgentValuesInRegistry(stringBuilder, authtoken);
                     stringBuilder = keyValuePair.Value;
-                    bool key = keyValuePair.Key;
-                    if (key)
+                    if (keyValuePair.Key)
                     {
                         string path = InstallationData.InstallationPath;
                         string exeName = ServiceData.ExeName;
@@ -157,10 +153,10 @@ namespace AgentInstaller.Utils.Installer
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                LogUtil.Log(LogUtil.LOGLEVELINFO, string.Format("Exception occured during the reinstall : {0}.", ex2.Message));
-                LogUtil.Log(LogUtil.LOGLEVELDEBUG, string.Format("StackTrace : {0}.", ex2.StackTrace));
+                LogUtil.Log(LogUtil.LOGLEVELINFO, string.Format("Exception occured during the reinstall : {0}.", ex.Message));
+                LogUtil.Log(LogUtil.LOGLEVELDEBUG, string.Format("StackTrace : {0}.", ex.StackTrace));
                 stringBuilder.Append("Reinstallation of the agent failed");
             }
             return stringBuilder.ToString();
