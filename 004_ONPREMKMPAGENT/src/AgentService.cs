@@ -10,9 +10,7 @@ namespace ONPREMKMPAGENT
         /// </summary>
         static void Main()
         {
-            Service service = new Service ();
-            // ServiceBase.Run blocks until the service stops; the instance passed here is the one
-            // that runs.
+            // ServiceBase.Run blocks until the service stops.
             ServiceBase.Run(new ServiceBase[] { new Service() });
         }
     }

@@ -65,7 +65,6 @@ namespace PMPAgentServiceProject
                 {
                     authtoken = authtoken.Trim();
                     LogUtil.Log(LogUtil.LOGLEVELINFO, "Authtoken fetched successfully from registry.");
-                    authtoken = authtoken.Trim();
                   // Accounts are registered only after authentication succeeds, and only at start,
                   // not on each poll.
                   if (ServerUtils.AuthenticateAgent(authtoken))
@@ -113,14 +112,14 @@ namespace PMPAgentServiceProject
 
             // The value is in milliseconds; ScheduleInterval is read as seconds, so "30" gives
             // 30000.
-            double secs = 60000;
+            double milliseconds = 60000;
             if (AgentDetails.ScheduleInterval != null)
             {
                 try
                 {
                     // Zero or less is invalid too, as the timer refuses it.
                     double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
-                    secs = interval > 0 ? interval : throw new FormatException();
+                    milliseconds = interval > 0 ? interval : throw new FormatException();
                 }
                 catch
                 {
@@ -129,7 +128,7 @@ namespace PMPAgentServiceProject
                 }
             }
 
-            timer.Interval = secs;
+            timer.Interval = milliseconds;
             timer.Enabled = true;
         }
 
@@ -152,14 +151,14 @@ namespace PMPAgentServiceProject
 
             string jobstr = ServerUtils.FetchJobString(authtoken);
 
-            double secs = 60000;
+            double milliseconds = 60000;
             if (AgentDetails.ScheduleInterval != null)
             {
                 try
                 {
                     // Zero or less is invalid too, as the timer refuses it.
                     double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
-                    secs = interval > 0 ? interval : throw new FormatException();
+                    milliseconds = interval > 0 ? interval : throw new FormatException();
                 }
                 catch
                 {
@@ -177,21 +176,20 @@ namespace PMPAgentServiceProject
             // "FREEZEAGENT#___#x#___#5" the next tick comes after 5 * 60 * 1000 = 300000 ms.
             if (!string.IsNullOrEmpty(jobstr) && jobstr.Trim().StartsWith("FREEZEAGENT"))
             {
-                string[] forJson = jobstr.Split(new string[] {"#___#"}, System.StringSplitOptions.None);
-                if (forJson.Length >= 3)
+                string[] parts = jobstr.Split(new string[] {"#___#"}, System.StringSplitOptions.None);
+                if (parts.Length >= 3)
                 {
-                    string secondLine = forJson[0].Trim();
-                    string FREEZETIME = forJson[1].Trim();
-                    if (secondLine.Equals("FREEZEAGENT"))
+                    string command = parts[0].Trim();
+                    if (command.Equals("FREEZEAGENT"))
                     {
-                        string timestr = forJson[2].Trim();
+                        string timestr = parts[2].Trim();
                         LogUtil.Log(LogUtil.LOGLEVELINFO, "Agent Halted for " + timestr + " minutes");
                         // An unparseable minute value, or zero or less, keeps the schedule
                         // interval, so the timer is still re-enabled below.
                         try
                         {
                             double pause = double.Parse(timestr) * 60 * 1000;
-                            secs = pause > 0 ? pause : throw new FormatException();
+                            milliseconds = pause > 0 ? pause : throw new FormatException();
                         }
                         catch
                         {
@@ -203,7 +201,7 @@ namespace PMPAgentServiceProject
 
             // The timer restarts before the job is processed, so a long job can overlap the next
             // tick.
-            timer.Interval = secs;
+            timer.Interval = milliseconds;
             timer.Enabled = true;
             timer.Start();
 

@@ -1,6 +1,5 @@
 using System.ServiceProcess;
-using PMPAgentServiceProject;
-   
+
 namespace PMPAgentServiceProject
 {
     static class Program
