@@ -36,9 +36,9 @@ namespace AgentInstaller.TabControls {
             IncludeDisabledAccountCheckBox.IsChecked = AgentLibrary.ApplicationData.AgentDetails.FetchDisabledAccount;
             AccountRegixPatternText.Text = AgentLibrary.ApplicationData.AgentDetails.AccountFilter;
             ListenerTimeoutTextBox.Text = AgentLibrary.ApplicationData.AgentDetails.ListenerTimeout;
-            // Log level 2 maps to index 1 and any other stored value to index 0, so an unexpected
-            // level is saved back as 1 once the combo raises its change event.
-            if (AgentLibrary.ApplicationData.AgentDetails.AgentLogLevel == 2) {
+            // The debug level maps to index 1 and any other stored value to index 0, so an
+            // unexpected level is saved back as info once the combo raises its change event.
+            if (AgentLibrary.ApplicationData.AgentDetails.AgentLogLevel == LogUtil.LOGLEVELDEBUG) {
                 LogLevel.SelectedIndex = 1;
             } else {
                 LogLevel.SelectedIndex = 0;
@@ -98,11 +98,11 @@ namespace AgentInstaller.TabControls {
         private void LogLevel_Selected(object sender, RoutedEventArgs e) {
             if (LogLevel.SelectedIndex == 1) {
                 LogUtil.Log(LogUtil.LOGLEVELINFO, "Agent Log Level Changed to DEBUG.");
-                AgentLibrary.ApplicationData.AgentDetails.AgentLogLevel = 2;
+                AgentLibrary.ApplicationData.AgentDetails.AgentLogLevel = LogUtil.LOGLEVELDEBUG;
                 return;
             }
             LogUtil.Log(LogUtil.LOGLEVELINFO, "Agent Log Level Changed to INFO.");
-            AgentLibrary.ApplicationData.AgentDetails.AgentLogLevel = 1;
+            AgentLibrary.ApplicationData.AgentDetails.AgentLogLevel = LogUtil.LOGLEVELINFO;
         }
 
         /// <summary>
