@@ -110,25 +110,7 @@ namespace PMPAgentServiceProject
 
             timer.Elapsed += new ElapsedEventHandler(OnElapsedTime);
 
-            // The value is in milliseconds; ScheduleInterval is read as seconds, so "30" gives
-            // 30000.
-            double milliseconds = 60000;
-            if (AgentDetails.ScheduleInterval != null)
-            {
-                try
-                {
-                    // Zero or less is invalid too, as the timer refuses it.
-                    double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
-                    milliseconds = interval > 0 ? interval : throw new FormatException();
-                }
-                catch
-                {
-                    LogUtil.Log(LogUtil.LOGLEVELINFO,
-                        "Invalid ScheduleInterval in the Agent.conf. The value is set to default(60 seconds).\n");
-                }
-            }
-
-            timer.Interval = milliseconds;
+            timer.Interval = ScheduleIntervalMilliseconds();
             timer.Enabled = true;
         }
 
@@ -151,21 +133,7 @@ namespace PMPAgentServiceProject
 
             string jobstr = ServerUtils.FetchJobString(authtoken);
 
-            double milliseconds = 60000;
-            if (AgentDetails.ScheduleInterval != null)
-            {
-                try
-                {
-                    // Zero or less is invalid too, as the timer refuses it.
-                    double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
-                    milliseconds = interval > 0 ? interval : throw new FormatException();
-                }
-                catch
-                {
-                    LogUtil.Log(LogUtil.LOGLEVELINFO,
-                        "Invalid ScheduleInterval in the Agent.conf. The value is set to default(60 seconds).\n");
-                }
-            }
+            double milliseconds = ScheduleIntervalMilliseconds();
 
             // The timer is stopped before the interval is recomputed, so a pause request takes
             // effect from this tick.
@@ -212,6 +180,30 @@ namespace PMPAgentServiceProject
             }
 
             LogUtil.Log(LogUtil.LOGLEVELDEBUG, "Fetchjob completed at " + DateTime.Now);
+        }
+
+        /// <summary>
+        /// The timer's interval: ScheduleInterval is read as seconds, so "30" gives 30000. A value
+        /// that does not parse, or is zero or less (the timer refuses it), gives the 60-second
+        /// default.
+        /// </summary>
+        private static double ScheduleIntervalMilliseconds()
+        {
+            double milliseconds = 60000;
+            if (AgentDetails.ScheduleInterval != null)
+            {
+                try
+                {
+                    double interval = double.Parse(AgentDetails.ScheduleInterval) * 1000;
+                    milliseconds = interval > 0 ? interval : throw new FormatException();
+                }
+                catch
+                {
+                    LogUtil.Log(LogUtil.LOGLEVELINFO,
+                        "Invalid ScheduleInterval in the Agent.conf. The value is set to default(60 seconds).\n");
+                }
+            }
+            return milliseconds;
         }
 
         protected override void Dispose(bool disposing)
